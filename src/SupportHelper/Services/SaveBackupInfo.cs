@@ -82,3 +82,12 @@ public class GameDataInfo
     public string LogsPath { get; set; } = string.Empty;
     public string CrashesPath { get; set; } = string.Empty;
 }
+
+public class SaveBackupInfo
+{
+    public string Id { get; set; } = string.Empty;
+    public string FileName { get; set; } = string.Empty;
+    /// <summary>Size in bytes.</summary>
+    public long Size { get; set; }
+    public string UploadedAt { get; set; } = string.Empty;
+}
