@@ -1,6 +1,9 @@
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Text;
 using System.Text.Json;
+using SupportHelper.Models;
 
 namespace SupportHelper.Services;
 
@@ -88,7 +91,7 @@ public static class BotApiService
 
     // ===================== Tickets =====================
 
-    public static async Task<List<SupportHelper.Models.TicketInfo>> GetMyTicketsAsync()
+    public static async Task<List<TicketInfo>> GetMyTicketsAsync()
     {
         var token = await GetDiscordTokenAsync();
         if (token == null) return new();
@@ -106,7 +109,7 @@ public static class BotApiService
             // Copies the wire records into the UI model. A null body gives an empty list, and
             // every failure path in this method also returns an empty list, so an empty result
             // does not prove the player has no tickets.
-            return result?.Tickets.Select(t => new SupportHelper.Models.TicketInfo
+            return result?.Tickets.Select(t => new TicketInfo
             {
                 TicketId       = t.TicketId,
                 Status         = t.Status,
@@ -137,7 +140,7 @@ public static class BotApiService
             using var form    = new MultipartFormDataContent();
             var fileContent   = new ByteArrayContent(content);
             fileContent.Headers.ContentType =
-                new System.Net.Http.Headers.MediaTypeHeaderValue("application/octet-stream");
+                new MediaTypeHeaderValue("application/octet-stream");
             // The multipart field name "file" is what the upload endpoints read; the file name
             // sent is the one shown on the ticket.
             form.Add(fileContent, "file", fileName);
@@ -203,7 +206,7 @@ public static class BotApiService
             using var form        = new MultipartFormDataContent();
             var fileContent       = new ByteArrayContent(bytes);
             fileContent.Headers.ContentType =
-                new System.Net.Http.Headers.MediaTypeHeaderValue("application/octet-stream");
+                new MediaTypeHeaderValue("application/octet-stream");
             form.Add(fileContent, "file", fileName);
 
             using var req = new HttpRequestMessage(HttpMethod.Post,
@@ -292,7 +295,7 @@ public static class BotApiService
 
         // The specs are sent as a UTF-8 text attachment with a fixed name, not as a message.
         var text = PcInfoService.FormatForDiscord(info);
-        var bytes = System.Text.Encoding.UTF8.GetBytes(text);
+        var bytes = Encoding.UTF8.GetBytes(text);
         return await UploadFileAsync(ticketId, "pc-specs.txt", bytes);
     }
 
