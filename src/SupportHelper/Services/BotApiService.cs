@@ -238,8 +238,7 @@ public static class BotApiService
 
             var resp = await Http.SendAsync(req);
             if (!resp.IsSuccessStatusCode) return (false, null);
-            var content = await resp.Content.ReadAsByteArrayAsync();
-            return (true, content);
+            return (true, await resp.Content.ReadAsByteArrayAsync());
         }
         catch
         {
